@@ -16,18 +16,15 @@ public class SetupExeTests {
 
     // Closes any dialog the launcher shows, so that no test waits on it.
     int Launch(Func<int> launch) {
-        Timer timer = new Timer { Interval = 500 };
-        timer.Tick += delegate {
-            foreach (Form form in Application.OpenForms.Cast<Form>().ToList()) {
-                dialog = form.Text;
-                form.Close();
-            }
-        };
-        timer.Start();
-        try {
+        using (Timer timer = new Timer { Interval = 500 }) {
+            timer.Tick += delegate {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList()) {
+                    dialog = form.Text;
+                    form.Close();
+                }
+            };
+            timer.Start();
             return launch();
-        } finally {
-            timer.Stop();
         }
     }
 
