@@ -14,13 +14,13 @@ public static class SetupExe {
 
     // Run the setup script contained in the installer data.
     public static int Run(string[] args, Stream installer) {
+        string folder = null;
         try {
             if (installer == null) {
                 throw new InvalidOperationException("The installer data is missing from this file. Please download it again.");
             }
 
             // Write the installer script to a new temp folder of its own.
-            string folder;
             // Retry until the random name is unused; CreateNew below still fails rather than
             // overwrite.
             do {
@@ -71,6 +71,14 @@ public static class SetupExe {
                 MessageBoxButtons.OK, MessageBoxIcon.Error);
             // Any failure shows the dialog and returns exit code 1.
             return 1;
+        } finally {
+            // The script is needed only while it runs; a folder that cannot be removed is left.
+            if (folder != null) {
+                try {
+                    Directory.Delete(folder, true);
+                } catch {
+                }
+            }
         }
     }
 }
