@@ -28,7 +28,7 @@ public static class SetupExe {
             } while (Directory.Exists(folder) || File.Exists(folder));
             Directory.CreateDirectory(folder);
             string script = Path.Combine(folder, "PCWatch-Setup.cmd");
-            using (Stream input = installer) {
+            using (installer) {
                 using (FileStream output = new FileStream(script, FileMode.CreateNew, FileAccess.Write, FileShare.None)) {
                     installer.CopyTo(output);
                 }
